@@ -491,7 +491,7 @@ namespace AppEasy
             DebugInfo = int.Parse(Utility.LoadAttribute(element, "DebugInfo", "2"));
             Rasterisation = Utility.LoadAttribute(element, "Rasterisation", "HW");
             DataCacheSize = Utility.LoadAttribute(element, "DataCacheSize", "300");
-            VertCacheSize = Utility.LoadAttribute(element, "VertCacheSize", "12");
+            VertCacheSize = Utility.LoadAttribute(element, "VertCacheSize", "20");
             CacheTextureMaxSize = Utility.LoadAttribute(element, "CacheTextureMaxSize", "512");
 
             ExeName = Utility.LoadAttribute(element, "ExeName", "");
