@@ -1,0 +1,54 @@
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Xml.Linq;
+using AppEasy;
+using Xunit;
+
+namespace Tests
+{
+    public class ToolsTests
+    {
+        [Fact]
+        public void CreateOptionsClampsTheDebugLevelIntoItsRange()
+        {
+            Settings settings = new Settings();
+            settings.DebugInfo = 7;
+            Assert.Equal("7", XElement.Parse(MyTools.CreateOptions(settings, 0, 10)).Element("Debug").Attribute("Level").Value);
+            // a distribution build allows no debug time
+            Assert.Equal("0", XElement.Parse(MyTools.CreateOptions(settings, 0, 0)).Element("Debug").Attribute("Level").Value);
+            settings.DebugInfo = -3;
+            Assert.Equal("1", XElement.Parse(MyTools.CreateOptions(settings, 1, 10)).Element("Debug").Attribute("Level").Value);
+        }
+
+        [Fact]
+        public void ExtractZipFileWritesEntriesUnderTheFolderAndSkipsOnesThatClimbOut()
+        {
+            string temp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string folder = Path.Combine(temp, "out") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+
+            MemoryStream zip = new MemoryStream();
+            using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            {
+                foreach (string name in new[] { "top.txt", "data/inner.txt", "../escape.txt" })
+                {
+                    using (StreamWriter writer = new StreamWriter(archive.CreateEntry(name).Open(), Encoding.UTF8))
+                    {
+                        writer.Write("entry " + name);
+                    }
+                }
+            }
+            zip.Position = 0;
+
+            MyTools.ResetTempFiles();
+            MyTools.ExtractZipFile(zip, null, folder);
+
+            Assert.Equal("entry top.txt", File.ReadAllText(folder + "top.txt"));
+            Assert.Equal("entry data/inner.txt", File.ReadAllText(folder + "data/inner.txt"));
+            Assert.False(File.Exists(Path.Combine(temp, "escape.txt")));
+            Assert.Equal(new[] { folder + "top.txt", folder + "data/inner.txt" }, MyTools.RemoveFiles);
+            Directory.Delete(temp, true);
+        }
+    }
+}
