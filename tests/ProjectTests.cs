@@ -1,8 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
-using System.Xml;
 using System.Xml.Linq;
 using AppEasy;
 using Xunit;
@@ -41,25 +40,11 @@ namespace Tests
             images.Children[0].Children.Add(new Asset("logo@2x.png", "c:\\art\\logo@2x.png"));
             List<Asset> groups = new List<Asset> { sounds, images };
 
-            StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-            {
-                writer.WriteStartElement("Project");
-                settings.Save(writer);
-                foreach (Asset group in groups) group.Save(writer);
-                writer.WriteEndElement();
-            }
-
-            XElement root = XElement.Parse(xml.ToString());
-            Settings loaded = new Settings();
-            loaded.Load(root.Element("Deployment"));
+            string file = Path.GetTempFileName();
+            Utility.SaveProject(file, settings, groups);
             List<Asset> loadedGroups = new List<Asset>();
-            foreach (XElement element in root.Elements("Asset"))
-            {
-                Asset group = new Asset();
-                group.Load(element);
-                loadedGroups.Add(group);
-            }
+            Settings loaded = Utility.LoadProject(file, loadedGroups);
+            File.Delete(file);
 
             foreach (PropertyInfo property in typeof(Settings).GetProperties())
             {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Windows;
-using System.Xml;
-using System.Xml.Linq;
 using Microsoft.Win32;
 
 namespace AppEasy
@@ -80,16 +78,8 @@ namespace AppEasy
 
             try
             {
-                XElement root = XElement.Load(dialog.FileName);
-                Settings project = new Settings();
-                project.Load(root.Element("Deployment"));
                 List<Asset> groups = new List<Asset>();
-                foreach (XElement element in root.Elements("Asset"))
-                {
-                    Asset group = new Asset();
-                    group.Load(element);
-                    groups.Add(group);
-                }
+                Settings project = Utility.LoadProject(dialog.FileName, groups);
                 project.SaveFileName = dialog.FileName;
                 project.Changed = false;
                 ShowProject(project, groups);
@@ -129,23 +119,12 @@ namespace AppEasy
             }
         }
 
-        // write the Project element: the settings, then one Asset element per group
+        // write the project file and note its name
         private void SaveProject(string file)
         {
             try
             {
-                XmlWriterSettings format = new XmlWriterSettings();
-                format.Indent = true;
-                using (XmlWriter writer = XmlWriter.Create(file, format))
-                {
-                    writer.WriteStartElement("Project");
-                    settings.Save(writer);
-                    foreach (Asset group in assets)
-                    {
-                        group.Save(writer);
-                    }
-                    writer.WriteEndElement();
-                }
+                Utility.SaveProject(file, settings, assets);
                 settings.SaveFileName = file;
                 settings.Changed = false;
                 Output.Text += "Info: Project saved to " + file + "\r\n";
