@@ -9,16 +9,22 @@ namespace Tests
 {
     public class ToolsTests
     {
+        // the debug level that CreateOptions writes
+        private static string DebugLevel(Settings settings, int min_debug, int max_debug)
+        {
+            return XElement.Parse(MyTools.CreateOptions(settings, min_debug, max_debug)).Element("Debug").Attribute("Level").Value;
+        }
+
         [Fact]
         public void CreateOptionsClampsTheDebugLevelIntoItsRange()
         {
             Settings settings = new Settings();
             settings.DebugInfo = 7;
-            Assert.Equal("7", XElement.Parse(MyTools.CreateOptions(settings, 0, 10)).Element("Debug").Attribute("Level").Value);
+            Assert.Equal("7", DebugLevel(settings, 0, 10));
             // a distribution build allows no debug time
-            Assert.Equal("0", XElement.Parse(MyTools.CreateOptions(settings, 0, 0)).Element("Debug").Attribute("Level").Value);
+            Assert.Equal("0", DebugLevel(settings, 0, 0));
             settings.DebugInfo = -3;
-            Assert.Equal("1", XElement.Parse(MyTools.CreateOptions(settings, 1, 10)).Element("Debug").Attribute("Level").Value);
+            Assert.Equal("1", DebugLevel(settings, 1, 10));
         }
 
         [Fact]
