@@ -5,6 +5,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
+using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace AppEasy
@@ -350,15 +351,17 @@ namespace AppEasy
 
                 Process process;
                 process = Process.Start(info);
+                // Both pipes are read while the tool runs, standard error on another thread, so a
+                // tool that fills either redirected pipe cannot block before exiting.
+                Task<string> error = process.StandardError.ReadToEndAsync();
+                string text = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
-                    output.Text += "Error: Android - Could not add manifest - " + process.StandardError.ReadToEnd()+"\r\n";
+                    output.Text += "Error: Android - Could not add manifest - " + error.Result+"\r\n";
                     return false;
                 }
-                // Standard output is read only after WaitForExit, so a tool that fills the
-                // redirected pipe can block before exiting.
-                output.Text += (process.StandardOutput.ReadToEnd());
+                output.Text += (text);
 
                 // now generate classes with dx
                 info.FileName = MyTools.AndroidToolsFolder + "dx.bat";
@@ -366,13 +369,15 @@ namespace AppEasy
                 // package root below.
                 info.Arguments = " --dex --output=\"" + android + "classes.dex\" \"" + android + "dex/bin/classes\"";
                 process = Process.Start(info);
+                error = process.StandardError.ReadToEndAsync();
+                text = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
-                    output.Text += "Error: Android - Could not generate classes - " + process.StandardError.ReadToEnd()+"\r\n";
+                    output.Text += "Error: Android - Could not generate classes - " + error.Result+"\r\n";
                     return false;
                 }
-                output.Text += (process.StandardOutput.ReadToEnd());
+                output.Text += (text);
             }
             catch (System.Exception ex)
             {
@@ -740,13 +745,15 @@ namespace AppEasy
 
                 Process process;
                 process = Process.Start(info);
+                Task<string> error = process.StandardError.ReadToEndAsync();
+                string text = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
-                    output.Text += "Error: Android - Could not sign apk file - " + process.StandardError.ReadToEnd()+"\r\n";
+                    output.Text += "Error: Android - Could not sign apk file - " + error.Result+"\r\n";
                     return false;
                 }
-                output.Text += (process.StandardOutput.ReadToEnd());
+                output.Text += (text);
             }
             catch (System.Exception ex)
             {
@@ -770,13 +777,15 @@ namespace AppEasy
 
                 Process process;
                 process = Process.Start(info);
+                Task<string> error = process.StandardError.ReadToEndAsync();
+                string text = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
-                    output.Text += "Error: Android - Could not sign apk file - " + process.StandardError.ReadToEnd()+"\r\n";
+                    output.Text += "Error: Android - Could not sign apk file - " + error.Result+"\r\n";
                     return false;
                 }
-                output.Text += (process.StandardOutput.ReadToEnd());
+                output.Text += (text);
             }
             catch (System.Exception ex)
             {
@@ -801,17 +810,19 @@ namespace AppEasy
                     info.UseShellExecute = false;
 
                     Process process = Process.Start(info);
-                    // Waits at most 10 seconds; if adb is still running, reading ExitCode throws
-                    // and is reported by the catch below as an install failure.
-                    process.WaitForExit(10000);
+                    // Waits until adb has finished the install, however long the package or the
+                    // device takes, reading both pipes meanwhile.
+                    Task<string> error = process.StandardError.ReadToEndAsync();
+                    string text = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
                     if (process.ExitCode != 0)
                     {
-                        output.Text += "Warning: Android - Could not install app to the device, you will need to manually install the app - " + process.StandardError.ReadToEnd() + "\r\n";
+                        output.Text += "Warning: Android - Could not install app to the device, you will need to manually install the app - " + error.Result + "\r\n";
                         // A failed install returns false even though the signed package was
                         // already built.
                         return false;
                     }
-                    output.Text += (process.StandardOutput.ReadToEnd());
+                    output.Text += (text);
                     output.Text += ("Info: Installed app to the Android device\r\n");
                 }
                 catch (System.Exception ex)

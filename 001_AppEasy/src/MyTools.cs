@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -92,15 +93,17 @@ namespace AppEasy
 					startInfo.UseShellExecute = false;
 
 					Process process = Process.Start(startInfo);
-					// Output is read only after exit; a tool that fills the redirected pipe buffer
-					// before exiting would block here.
+					// Both pipes are read while keytool runs, standard error on another thread, so
+					// neither fills and blocks it before exiting.
+					Task<string> error = process.StandardError.ReadToEndAsync();
+					string text = process.StandardOutput.ReadToEnd();
 					process.WaitForExit();
 					if(process.ExitCode != 0)
 					{
-						output.Text += "Error: Android - Could not generate temporary keystore - " + process.StandardError.ReadToEnd() + "\r\n";
+						output.Text += "Error: Android - Could not generate temporary keystore - " + error.Result + "\r\n";
 						return false;
 					}
-					output.Text += process.StandardOutput.ReadToEnd();
+					output.Text += text;
 				}
 				catch(Exception exception)
 				{
