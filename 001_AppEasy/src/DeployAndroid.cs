@@ -592,30 +592,25 @@ namespace AppEasy
 
             string version = settings.Version;
             if ((version == null) || (version == "")) version = "1.0";
-            // Builds the numeric versionCode from "major.minor.patch": major padded to 3 digits,
-            // minor to 3, patch to 2; for example "1.2.3" gives "100" + "200" + "30" = "10020030",
-            // and the default "1.0" gives "10000000".
+            // Builds the numeric versionCode from "major.minor.patch": zeros go before the digits,
+            // major to 3, minor to 3, patch to 2; for example "1.2.3" gives "001" + "002" + "03" =
+            // "00100203", so 1.10 comes after 1.2, and the default "1.0" gives "00100000".
             string versionCode = version;
 
             string[] code = versionCode.Split(new char[] { '.' });
 
             string versionstring = "";
-            foreach (char ascii in code[0])
-            {
-                versionstring += ascii;
-            }
-            // Padding appends zeros after the digits, so a segment of 3 or more characters is kept
-            // whole and lengthens the code.
+            // A segment longer than its width is kept whole and lengthens the code.
             for (int i = 0; i < 3 - code[0].Length; i++)
             {
                 versionstring += "0";
             }
+            foreach (char ascii in code[0])
+            {
+                versionstring += ascii;
+            }
             if (code.Length > 1)
             {
-                foreach (char ascii in code[1])
-                {
-                    versionstring += ascii;
-                }
                 if (code[1].Length < 3)
                 {
                     for (int i = 0; i < 3 - code[1].Length; i++)
@@ -623,20 +618,24 @@ namespace AppEasy
                         versionstring += "0";
                     }
                 }
+                foreach (char ascii in code[1])
+                {
+                    versionstring += ascii;
+                }
             }
             else versionstring += "000";
             if (code.Length > 2)
             {
-                foreach (char ascii in code[2])
-                {
-                    versionstring += ascii;
-                }
                 if (code[2].Length < 2)
                 {
                     for (int i = 0; i < 2 - code[2].Length; i++)
                     {
                         versionstring += "0";
                     }
+                }
+                foreach (char ascii in code[2])
+                {
+                    versionstring += ascii;
                 }
             }
             else versionstring += "00";
