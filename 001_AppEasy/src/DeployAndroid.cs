@@ -646,9 +646,9 @@ namespace AppEasy
                 manifest = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n";
                 manifest += "<manifest xmlns:android=\"http://schemas.android.com/apk/res/android\"";
                 manifest += " package=\"" + settings.PackageName + "\" android:versionCode=\"" + versionstring + "\" android:versionName=\"" + version + "\" android:installLocation=\"auto\">\r\n";
-                manifest += "<application android:icon=\"@drawable/icon\" android:label=\"" + settings.AppName + "\" android:theme=\"@android:style/Theme.NoTitleBar.Fullscreen\">\r\n";
+                manifest += "<application android:icon=\"@drawable/icon\" android:label=\"" + System.Security.SecurityElement.Escape(settings.AppName) + "\" android:theme=\"@android:style/Theme.NoTitleBar.Fullscreen\">\r\n";
 
-                manifest += "    <activity android:name=\".Main\" android:label=\"" + settings.AppName + "\" android:configChanges=\"locale|keyboardHidden|orientation\" android:launchMode=\"singleTask\">\r\n";
+                manifest += "    <activity android:name=\".Main\" android:label=\"" + System.Security.SecurityElement.Escape(settings.AppName) + "\" android:configChanges=\"locale|keyboardHidden|orientation\" android:launchMode=\"singleTask\">\r\n";
                 manifest += "        <intent-filter>\r\n";
                 manifest += "            <action android:name=\"android.intent.action.MAIN\"/>\r\n";
                 manifest += "            <category android:name=\"android.intent.category.LAUNCHER\"/>\r\n";

@@ -41,10 +41,9 @@ namespace AppEasy
             catch (Exception ex)
             {
                 output.Text += "Error: Could not deploy - " + ex.Message + "\r\n";
+                iwGameLibZip.Stream.Close();
                 return false;
             }
-            // The resource stream is only closed on success; the error path above returns with it
-            // still open.
             iwGameLibZip.Stream.Close();
 
             // Copy across icons and splash screens

@@ -140,9 +140,10 @@ namespace AppEasy
 		{
 
 			ZipFile zf = null;
+			FileStream fs = null;
 			try 
 			{
-			FileStream fs = File.OpenRead(archiveFilenameIn);
+			fs = File.OpenRead(archiveFilenameIn);
 			zf = new ZipFile(fs);
             if (!String.IsNullOrEmpty(password)) 
 			{
@@ -194,6 +195,8 @@ namespace AppEasy
 				zf.IsStreamOwner = true;
 				zf.Close();
 			}
+			// the file is not an archive that ZipFile could open, so its stream is closed here
+			else if (fs != null) fs.Close();
 			}
 		}
 
