@@ -3,6 +3,7 @@ using System.Windows;
 using System.Diagnostics;
 using System.Text;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace AppleWizard
@@ -123,18 +124,29 @@ namespace AppleWizard
                 ssi.RedirectStandardError = true;
                 ssi.RedirectStandardOutput = true;
                 ssi.UseShellExecute = false;
-                Process proc = Process.Start(ssi);
-                // Blocks the UI thread until openssl exits.
-                proc.WaitForExit();
+                using (Process proc = Process.Start(ssi))
+                {
+                    // Both pipes are read while openssl runs, so neither fills and blocks it.
+                    Task<string> error = proc.StandardError.ReadToEndAsync();
+                    proc.StandardOutput.ReadToEnd();
+                    // Blocks the UI thread until openssl exits.
+                    proc.WaitForExit();
+                    // a failed run writes no new key, so an older one must not be copied below
+                    if (proc.ExitCode != 0)
+                    {
+                        SigningRequestProgress.Text = "Error: Could not create certificate signing request - " + error.Result;
+                        return;
+                    }
+                }
+
+                // copy the private key for the distro as well
+                File.Copy(deploytools_direcory + "developer_identity.key", deploytools_direcory + "distribution_identity.key", true);
             }
             catch (Exception ex)
             {
                 SigningRequestProgress.Text = "Error: Could not create certificate signing request - " + ex.Message;
                 return;
             }
-
-            // copy the private key for the distro as well
-            File.Copy(deploytools_direcory + "developer_identity.key", deploytools_direcory + "distribution_identity.key", true);
 
             SigningRequestProgress.Text = "Apple iOS certificate signing request file created at - " + MyTools.ToolsFolder + "signingrequest.csr";
         }
@@ -190,8 +202,16 @@ namespace AppleWizard
 
             // Overwrite is on, so a rerun replaces earlier certificates. The target names match
             // the developer_identity and distribution_identity key names from step 2.
-            File.Copy(dev_cert_path, deploytool_path + "developer_identity.cer", true);
-            File.Copy(distro_cert_path, deploytool_path + "distribution_identity.cer", true);
+            try
+            {
+                File.Copy(dev_cert_path, deploytool_path + "developer_identity.cer", true);
+                File.Copy(distro_cert_path, deploytool_path + "distribution_identity.cer", true);
+            }
+            catch (Exception ex)
+            {
+                CertCopyProgress.Text = "Error: Could not copy certificates - " + ex.Message;
+                return;
+            }
 
             CertCopyProgress.Text = "Certificates have been copied.";
         }
