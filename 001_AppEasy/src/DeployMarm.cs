@@ -41,10 +41,12 @@ namespace AppEasy
             catch (Exception ex)
             {
                 output.Text += "Error: Could not deploy - " + ex.Message + "\r\n";
-                iwGameLibZip.Stream.Close();
                 return false;
             }
-            iwGameLibZip.Stream.Close();
+            finally
+            {
+                iwGameLibZip.Stream.Close();
+            }
 
             // Copy across icons and splash screens
             CopyAssets(ref output, settings, assets, ios, android, windows);
