@@ -255,7 +255,6 @@ namespace AppEasy
             }
 
             string name = settings.AppName;
-            string developer_folder = settings.DeveloperName;
 
             output.Text += ("Deploying Android....\r\n");
 
@@ -319,9 +318,9 @@ namespace AppEasy
             {
                 // A configured manifest path that does not exist is skipped silently, leaving the
                 // template's manifest in place.
-                if (File.Exists((settings.AndManifest)))
+                if (File.Exists(settings.AndManifest))
                 {
-                    File.Copy((settings.AndManifest), android + "AndroidManifest.xml", true);
+                    File.Copy(settings.AndManifest, android + "AndroidManifest.xml", true);
                     MyTools.AddTempFile(android + "AndroidManifest.xml");
                 }
             }
@@ -595,19 +594,17 @@ namespace AppEasy
             // Builds the numeric versionCode from "major.minor.patch": zeros go before the digits,
             // major to 3, minor to 3, patch to 2; for example "1.2.3" gives "001" + "002" + "03" =
             // "00100203", so 1.10 comes after 1.2, and the default "1.0" gives "00100000".
-            string versionCode = version;
+            string[] code = version.Split(new char[] { '.' });
 
-            string[] code = versionCode.Split(new char[] { '.' });
-
-            string versionstring = "";
+            string versionCode = "";
             // A segment longer than its width is kept whole and lengthens the code.
             for (int i = 0; i < 3 - code[0].Length; i++)
             {
-                versionstring += "0";
+                versionCode += "0";
             }
             foreach (char ascii in code[0])
             {
-                versionstring += ascii;
+                versionCode += ascii;
             }
             if (code.Length > 1)
             {
@@ -615,37 +612,37 @@ namespace AppEasy
                 {
                     for (int i = 0; i < 3 - code[1].Length; i++)
                     {
-                        versionstring += "0";
+                        versionCode += "0";
                     }
                 }
                 foreach (char ascii in code[1])
                 {
-                    versionstring += ascii;
+                    versionCode += ascii;
                 }
             }
-            else versionstring += "000";
+            else versionCode += "000";
             if (code.Length > 2)
             {
                 if (code[2].Length < 2)
                 {
                     for (int i = 0; i < 2 - code[2].Length; i++)
                     {
-                        versionstring += "0";
+                        versionCode += "0";
                     }
                 }
                 foreach (char ascii in code[2])
                 {
-                    versionstring += ascii;
+                    versionCode += ascii;
                 }
             }
-            else versionstring += "00";
+            else versionCode += "00";
 
             try
             {
                 // generate file
                 manifest = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n";
                 manifest += "<manifest xmlns:android=\"http://schemas.android.com/apk/res/android\"";
-                manifest += " package=\"" + settings.PackageName + "\" android:versionCode=\"" + versionstring + "\" android:versionName=\"" + version + "\" android:installLocation=\"auto\">\r\n";
+                manifest += " package=\"" + settings.PackageName + "\" android:versionCode=\"" + versionCode + "\" android:versionName=\"" + version + "\" android:installLocation=\"auto\">\r\n";
                 manifest += "<application android:icon=\"@drawable/icon\" android:label=\"" + System.Security.SecurityElement.Escape(settings.AppName) + "\" android:theme=\"@android:style/Theme.NoTitleBar.Fullscreen\">\r\n";
 
                 manifest += "    <activity android:name=\".Main\" android:label=\"" + System.Security.SecurityElement.Escape(settings.AppName) + "\" android:configChanges=\"locale|keyboardHidden|orientation\" android:launchMode=\"singleTask\">\r\n";
@@ -764,7 +761,6 @@ namespace AppEasy
             try
             {
                 ProcessStartInfo info = new ProcessStartInfo();
-                info = new ProcessStartInfo();
                 info.CreateNoWindow = true;
                 info.FileName = MyTools.AndroidToolsFolder + "zipalign.exe";
                 // zipalign aligns on 4-byte boundaries and writes the final package name;
