@@ -93,7 +93,6 @@ namespace AppEasy
             output.Text += "Info: Project deployed to - " + project_path + "\r\n";
 
             // Open MKB file
-            project_path = settings.Location + "/data/";
             try
             {
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
@@ -401,10 +400,8 @@ namespace AppEasy
                 String fileText = MyTools.CreateOptions(settings, 0, 10);
 
                 // Write the string
-                System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
                 // The file is written through a StreamWriter, whose default encoding is UTF-8
-                // without a BOM; the bytes array is not used.
-                byte[] bytes = encoding.GetBytes(fileText);
+                // without a BOM.
                 System.IO.StreamWriter textFile = System.IO.File.CreateText(file_path);
                 textFile.Write(fileText);
                 textFile.Flush();
@@ -789,8 +786,6 @@ namespace AppEasy
                 
 
                 // Write the string
-                System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-                byte[] bytes = encoding.GetBytes(fileText);
                 System.IO.StreamWriter textFile = System.IO.File.CreateText(file_path);
                 textFile.Write(fileText);
                 textFile.Flush();
@@ -816,17 +811,17 @@ namespace AppEasy
                 // Create the text to write
                 String fileText = "[S3E]\r\n";
 
-                long ilongMemSize = long.Parse(settings.MemSize);
-                if (ilongMemSize < 1)
+                long memSize = long.Parse(settings.MemSize);
+                if (memSize < 1)
                 {
-                    ilongMemSize = 1;
+                    memSize = 1;
                 }
 
                 // MemSize is entered in megabytes and written in bytes, so 16 becomes 16777216;
                 // anything below 1 is raised to 1 MB first, and a non-numeric value makes
                 // long.Parse throw and fails the whole ICF.
-                ilongMemSize *= 1048576;
-                fileText += ("MemSize=" + ilongMemSize.ToString() + "\r\n");
+                memSize *= 1048576;
+                fileText += ("MemSize=" + memSize.ToString() + "\r\n");
 
                 if (windows)
                 {
@@ -915,32 +910,32 @@ namespace AppEasy
                 fileText += "[GX]\r\n";
                 fileText += ("Rasterisation=" + settings.Rasterisation + "\r\n");
 
-                long ilongDataCacheSize = long.Parse(settings.DataCacheSize);
-                if (ilongDataCacheSize < 1)
+                long dataCacheSize = long.Parse(settings.DataCacheSize);
+                if (dataCacheSize < 1)
                 {
-                    ilongDataCacheSize = 1;
+                    dataCacheSize = 1;
                 }
                 // DataCacheSize is entered in kilobytes and written in bytes, so 64 becomes 65536,
                 // with a floor of 1 KB.
-                ilongDataCacheSize *= 1024;
-                fileText += ("DataCacheSize=" + ilongDataCacheSize.ToString() + "\r\n");
+                dataCacheSize *= 1024;
+                fileText += ("DataCacheSize=" + dataCacheSize.ToString() + "\r\n");
 
-                long ilongVertCacheSize = long.Parse(settings.VertCacheSize);
-                if (ilongVertCacheSize < 1)
+                long vertCacheSize = long.Parse(settings.VertCacheSize);
+                if (vertCacheSize < 1)
                 {
-                    ilongVertCacheSize = 1;
+                    vertCacheSize = 1;
                 }
                 // VertCacheSize is scaled by 1024 here, so 32 becomes 32768, with a floor of 1.
-                ilongVertCacheSize *= 1024;
-                fileText += ("VertCacheSize=" + ilongVertCacheSize.ToString() + "\r\n");
+                vertCacheSize *= 1024;
+                fileText += ("VertCacheSize=" + vertCacheSize.ToString() + "\r\n");
 
                 // UnIndexedStreamMax re-parses VertCacheSize without the minimum of 1, so a zero
                 // or negative setting gives 0 or a negative value here; it is the raw value times
                 // 512, capped at 65535 (e.g. 100 gives 51200, 200 gives 65535).
-                ilongVertCacheSize = long.Parse(settings.VertCacheSize);
-                ilongVertCacheSize *= 512;
-                if(ilongVertCacheSize > 65535) { ilongVertCacheSize = 65535; }
-                fileText += ("UnIndexedStreamMax=" + ilongVertCacheSize.ToString() + "\r\n");
+                vertCacheSize = long.Parse(settings.VertCacheSize);
+                vertCacheSize *= 512;
+                if(vertCacheSize > 65535) { vertCacheSize = 65535; }
+                fileText += ("UnIndexedStreamMax=" + vertCacheSize.ToString() + "\r\n");
 
                 fileText += "[GXFONT]\r\n";
                 fileText += ("CacheTextureMaxSize=" + settings.CacheTextureMaxSize + "\r\n");
