@@ -283,10 +283,10 @@ namespace AppEasy
 
 				// MemSize is given in megabytes, floored at 1; for example "16" becomes 16777216
 				// bytes. A non-numeric value throws and the whole method returns null.
-				long temp = long.Parse(settings.MemSize);
-				if(temp < 1) temp = 1;
-				temp *= 1024 * 1024;
-				icf += "MemSize=" + temp.ToString() + "\r\n";
+				long size = long.Parse(settings.MemSize);
+				if(size < 1) size = 1;
+				size *= 1024 * 1024;
+				icf += "MemSize=" + size.ToString() + "\r\n";
 
 				//Kludge to allow portrait/landscape config in icf
 				if(settings.DeviceOrientation == 1)
@@ -317,11 +317,11 @@ namespace AppEasy
 				icf += "[GX]\r\n";
 				icf += "Rasterisation=" + settings.Rasterisation + "\r\n";
 
-				temp = long.Parse(settings.DataCacheSize);
-				if(temp < 1) temp = 1;
+				size = long.Parse(settings.DataCacheSize);
+				if(size < 1) size = 1;
 				// DataCacheSize is in kilobytes, floored at 1; "64" becomes 65536.
-				temp *= 1024;
-				icf += "DataCacheSize=" + temp.ToString() + "\r\n";
+				size *= 1024;
+				icf += "DataCacheSize=" + size.ToString() + "\r\n";
 				
 				long vertcachesize = long.Parse(settings.VertCacheSize);
 				if(vertcachesize < 1) vertcachesize = 1;
