@@ -77,7 +77,7 @@ namespace AppleWizard
                 return;
             }
 
-            string deploytools_direcory = MyTools.MarmaladeToolsFolder + "deploy\\plugins\\iphone\\certificates\\";
+            string deploytools_directory = MyTools.MarmaladeToolsFolder + "deploy\\plugins\\iphone\\certificates\\";
 
             SigningRequestProgress.Text = "Creating certificate signing request, please wait....";
 
@@ -120,7 +120,7 @@ namespace AppleWizard
                 // -nodes writes the private key unencrypted. -newkey rsa:2048 creates a new
                 // 2048-bit key each run. The CSR goes to the tools folder and the key goes to the
                 // deploy certificates folder.
-                ssi.Arguments = "req -new -nodes -newkey rsa:2048 -out \"" + MyTools.ToolsFolder + "signingrequest.csr\" -keyout \"" + deploytools_direcory + "developer_identity.key\" -config \"" + MyTools.ToolsFolder + "request.cfg\"";
+                ssi.Arguments = "req -new -nodes -newkey rsa:2048 -out \"" + MyTools.ToolsFolder + "signingrequest.csr\" -keyout \"" + deploytools_directory + "developer_identity.key\" -config \"" + MyTools.ToolsFolder + "request.cfg\"";
                 ssi.RedirectStandardError = true;
                 ssi.RedirectStandardOutput = true;
                 ssi.UseShellExecute = false;
@@ -140,7 +140,7 @@ namespace AppleWizard
                 }
 
                 // copy the private key for the distro as well
-                File.Copy(deploytools_direcory + "developer_identity.key", deploytools_direcory + "distribution_identity.key", true);
+                File.Copy(deploytools_directory + "developer_identity.key", deploytools_directory + "distribution_identity.key", true);
             }
             catch (Exception ex)
             {
@@ -225,7 +225,7 @@ namespace AppleWizard
         }
 
         /// <summary>
-        /// Create an App ID for Development and Distibution.
+        /// Create an App ID for Development and Distribution.
         /// </summary>
         private void CreateAppID_Click(object sender, RoutedEventArgs e)
         {
