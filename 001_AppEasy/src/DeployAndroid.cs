@@ -390,9 +390,9 @@ namespace AppEasy
             {
                 apkFile.NameTransform = new AssetNameTransform();
                 apkFile.BeginUpdate();
-                foreach (Asset asset1 in assets)
+                foreach (Asset root in assets)
                 {
-                    foreach (Asset asset in asset1.Children)
+                    foreach (Asset asset in root.Children)
                     {
                         if (File.Exists(asset.Location))
                         {
